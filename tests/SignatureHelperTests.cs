@@ -64,6 +64,7 @@ namespace Security.Tests
 		public void OnlyFilesListedInACatalogVerify()
 		{
 			Assert.True(SignatureHelper.VerifySignatureByCatalog(TestFiles.Unsigned));
+			Assert.True(SignatureHelper.VerifySignatureByCatalog(TestFiles.Sha1Listed));
 			Assert.False(SignatureHelper.VerifySignatureByCatalog(TestFiles.Unlisted));
 			Assert.False(SignatureHelper.VerifySignatureByCatalog(TestFiles.Folder + "/missing.dll"));
 		}
