@@ -116,8 +116,9 @@ namespace Sydaro.Foundations.Refract.RefractM
 		{
 			if (IsDigitalSignatureValid(fileName, false))
 			{
-                var cert = X509Certificate.CreateFromSignedFile(fileName);
-                var x509Cert = new X509Certificate2(cert);
+                using (var cert = X509Certificate.CreateFromSignedFile(fileName))
+                using (var x509Cert = new X509Certificate2(cert))
+                {
                 
                 // first validate with USER supplied thumbPrints, if set
                 if(thumbPrints != null && thumbPrints.Length > 0)
@@ -129,7 +130,7 @@ namespace Sydaro.Foundations.Refract.RefractM
                 }
 
                 // if that didn't succeed, validate with hard coded thumbPrints
-				if (_thumbPrints.Any((print) => { return(string.Compare(x509Cert.Thumbprint, print.ConvertToString(),StringComparison.OrdinalIgnoreCase) == 0);}))
+				if (_thumbPrints.Any((print) => { return(string.Compare(x509Cert.Thumbprint, print.ConvertToString(),StringComparison.OrdinalIgnoreCase) == 0);}) && IsDigitalSignatureValid(fileName, true))
 				{
 					return true;
 				}
@@ -153,6 +154,7 @@ namespace Sydaro.Foundations.Refract.RefractM
 				}
 				catch
 				{
+				}
 				}
 				
 			}
@@ -239,6 +241,9 @@ namespace Sydaro.Foundations.Refract.RefractM
 		[DllImport("Kernel32.dll", CharSet = CharSet.Ansi, SetLastError = true)]
 		private static extern UIntPtr GetProcAddress(UIntPtr hModule, string lpProcName);
 
+		[DllImport("Kernel32.dll", SetLastError = true)]
+		private static extern bool FreeLibrary(UIntPtr hModule);
+
 		/// <summary>
 		/// Verifies a digital signature using the WinVerifyTrust function. (http://msdn2.microsoft.com/en-us/library/ms356387.aspx)
 		/// </summary>
@@ -285,12 +290,14 @@ namespace Sydaro.Foundations.Refract.RefractM
 			var libHandle = LoadLibrary(libraryName);
 			var procHandle = GetProcAddress(libHandle, methodName);
 			var methodExists = libHandle != UIntPtr.Zero && procHandle != UIntPtr.Zero ? true : false;
+			if (libHandle != UIntPtr.Zero)
+				FreeLibrary(libHandle);
 			return methodExists;
 		}
 
 		/// <summary>
 		/// This is not fool proof and meant for a secondary passive check to insure that the files we scan are also signed with our embedded thumbprint will always
-		/// validate - unless they are replaced and resigned. This does not replace the check on the digital signature, and is not a check to see if the signing cert is valid..
+		/// validate - unless they are replaced and resigned. This does not replace the check on the digital signature, and a match still needs the signing cert to be valid,
 		/// as it contains thumbprints even for older revoked certs.
 		/// </summary>
 		private static readonly SecureString[] _thumbPrints = new SecureString[] {

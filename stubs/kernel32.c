@@ -1,7 +1,7 @@
 /*
- * Stand-in for Windows' kernel32.dll, so that the library runs on Linux under Mono: LoadLibrary and
- * GetProcAddress over dlopen and dlsym. "X.dll" is loaded as "libx.so", so "Wintrust.dll" is the
- * wintrust stand-in beside this one.
+ * Stand-in for Windows' kernel32.dll, so that the library runs on Linux under Mono: LoadLibrary,
+ * GetProcAddress and FreeLibrary over dlopen, dlsym and dlclose. "X.dll" is loaded as "libx.so", so
+ * "Wintrust.dll" is the wintrust stand-in beside this one.
  */
 #include <ctype.h>
 #include <dlfcn.h>
@@ -25,4 +25,9 @@ void *LoadLibrary(const uint16_t *fileName)
 void *GetProcAddress(void *module, const char *procName)
 {
 	return module ? dlsym(module, procName) : NULL;
+}
+
+int FreeLibrary(void *module)
+{
+	return dlclose(module) == 0;
 }
