@@ -289,7 +289,7 @@ namespace Sydaro.Foundations.Refract.RefractM
 		{
 			var libHandle = LoadLibrary(libraryName);
 			var procHandle = GetProcAddress(libHandle, methodName);
-			var methodExists = libHandle != UIntPtr.Zero && procHandle != UIntPtr.Zero ? true : false;
+			var methodExists = libHandle != UIntPtr.Zero && procHandle != UIntPtr.Zero;
 			if (libHandle != UIntPtr.Zero)
 				FreeLibrary(libHandle);
 			return methodExists;
