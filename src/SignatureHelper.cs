@@ -37,8 +37,7 @@ namespace Sydaro.Foundations.Refract.RefractM
             {
                 var trustData = new _WINTRUST_DATA(fileName, validateCert);
 
-                var WINTRUST_ACTION_GENERIC_VERIFY_V2_Guid = new Guid(WINTRUST_ACTION_GENERIC_VERIFY_V2); //00AAC56B-CD44-11D0-8CC2-00C04FC295EE
-                returnStatus = WinVerifyTrust(INVALID_HANDLE_VALUE, WINTRUST_ACTION_GENERIC_VERIFY_V2_Guid, trustData);
+                returnStatus = WinVerifyTrust(INVALID_HANDLE_VALUE, new Guid(WINTRUST_ACTION_GENERIC_VERIFY_V2), trustData);
             }
             catch
             {
@@ -202,10 +201,9 @@ namespace Sydaro.Foundations.Refract.RefractM
 			{
 				try
 				{
-					var cinfoSz = Marshal.SizeOf(typeof(CATALOG_INFO));
 					var sCatalogInfo = new CATALOG_INFO
 					{
-						cbStruct = (uint)cinfoSz
+						cbStruct = (uint)Marshal.SizeOf(typeof(CATALOG_INFO))
 					};
 
 					if (CryptCATCatalogInfoFromContext(hCatInfo, ref sCatalogInfo, 0))
@@ -215,8 +213,7 @@ namespace Sydaro.Foundations.Refract.RefractM
 						var memberTag = BitConverter.ToString(hash).Replace("-", string.Empty);
 						var trustData = new _WINTRUST_DATA(fileName, sCatalogInfo.wszCatalogFile, memberTag);
 
-						var WINTRUST_ACTION_GENERIC_VERIFY_V2_Guid = new Guid(WINTRUST_ACTION_GENERIC_VERIFY_V2); //00AAC56B-CD44-11D0-8CC2-00C04FC295EE
-						ret = WinVerifyTrust(INVALID_HANDLE_VALUE, WINTRUST_ACTION_GENERIC_VERIFY_V2_Guid, trustData) == WinVerifyStatus.TRUST_E_SUCCESS;
+						ret = WinVerifyTrust(INVALID_HANDLE_VALUE, new Guid(WINTRUST_ACTION_GENERIC_VERIFY_V2), trustData) == WinVerifyStatus.TRUST_E_SUCCESS;
 					}
 					else
 						Trace.TraceInformation("VerifyAuthentiCodeByCatalog, CryptCATCatalogInfoFromContext() failed {0}", Marshal.GetLastWin32Error());
