@@ -165,7 +165,7 @@ namespace Sydaro.Foundations.Refract.RefractM
 		{
 			IntPtr authentiCode = IntPtr.Zero;
 
-			using (var fStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+			using (var fStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				hashSize = 0;
 
